@@ -43,13 +43,17 @@ namespace KNmRempgBD
 
         /// <summary>
         /// Saves both values so InicializaServer can rebuild the same endpoint after a drop. Each
-        /// call replaces the channel without closing the previous one.
+        /// call aborts the previous channel, which may be broken, before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KactusComBridge.ServiceReference.IKNmRempgWCF>(valueA, valueB).Channel;
         }
 
