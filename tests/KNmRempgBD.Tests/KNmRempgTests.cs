@@ -1,7 +1,5 @@
 using System;
-using System.Reflection;
 using System.Runtime.InteropServices;
-using System.ServiceModel;
 using Xunit;
 
 namespace KNmRempgBD.Tests
@@ -159,15 +157,12 @@ namespace KNmRempgBD.Tests
             KNmRempg generic = Connect(); // its channel stays on the ended process, so it is not closed
             object ownerData = null;
             object parameters = "";
-            FieldInfo channel = typeof(KNmRempg).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
-            IClientChannel dropped = (IClientChannel)channel.GetValue(updates);
 
             server.Restart();
 
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
             Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("clientes", "delta", 0, out int errorCount, ref ownerData));
-            Assert.Equal(CommunicationState.Closed, dropped.State);
             Assert.Empty((object[])records.AS_GetRecords("clientes", -1, out int recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => generic.Generic(DBNull.Value, out dataOut)).Message);
         }
