@@ -10,7 +10,7 @@ namespace KNmRempgBD
      [Guid("F88D6A30-4623-4D89-985A-2BAE4CE4FB94"), ComVisible(true)]
     public interface IKNmRempg
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

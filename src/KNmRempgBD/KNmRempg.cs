@@ -19,8 +19,8 @@ namespace KNmRempgBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmRempg()
         {
@@ -34,7 +34,7 @@ namespace KNmRempgBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -42,19 +42,19 @@ namespace KNmRempgBD
         }
 
         /// <summary>
-        /// Saves both values so InicializaServer can rebuild the same endpoint after a drop. Each
+        /// Saves the host and port so InicializaServer can rebuild the same endpoint after a drop. Each
         /// call aborts the previous channel, which may be broken, before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KactusComBridge.ServiceReference.IKNmRempgWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KactusComBridge.ServiceReference.IKNmRempgWCF>(host, port).Channel;
         }
 
         /// <summary>
