@@ -72,14 +72,12 @@ namespace KNmRempgBD
             // FaultException derives from CommunicationException, so its catch must stay first, or
             // server faults would trigger a reconnect instead of being reported. The same order
             // holds in every method below.
-            object _AS_ApplyUpdates;
-
             try
             {
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply becomes DBNull so the COM caller gets a Variant it can test, not an
                 // empty object.
-                return _AS_ApplyUpdates == null ? (object)DBNull.Value : _AS_ApplyUpdates;
+                return result == null ? (object)DBNull.Value : result;
             }
             catch (FaultException exHandler)
             {
@@ -91,18 +89,14 @@ namespace KNmRempgBD
                 // inside the catch block, so the sibling catches never see it and it leaves
                 // unwrapped, not as a COMException.
                 InicializaServer();
-                object _AS_ApplyUpdatesEx;
-
-                _AS_ApplyUpdatesEx = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _AS_ApplyUpdatesEx == null ? (object)DBNull.Value : _AS_ApplyUpdatesEx;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? (object)DBNull.Value : result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object _AS_ApplyUpdatesEx2;
-
-                _AS_ApplyUpdatesEx2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _AS_ApplyUpdatesEx2 == null ? (object)DBNull.Value : _AS_ApplyUpdatesEx2;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? (object)DBNull.Value : result;
             }
             catch (Exception e)
             {
@@ -146,11 +140,11 @@ namespace KNmRempgBD
             }
             try
             {
-                object _AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _data_in, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _data_in, ref OwnerData);
                 // Params is reset to "" after every call, so values the server writes back into
                 // the array never reach the COM caller.
                 Params = "";
-                return _AS_GetRecords;
+                return result;
             }
             catch (FaultException exHandler)
             {
@@ -159,17 +153,17 @@ namespace KNmRempgBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object _AS_GetRecordsEx = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _data_in, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _data_in, ref OwnerData);
                 Params = "";
-                return _AS_GetRecordsEx;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object _AS_GetRecordsEx2 = com.AS_GetRecords(ProviderName, Count,
+                object result = com.AS_GetRecords(ProviderName, Count,
                      out RecsOut, Options, CommandText, ref _data_in, ref OwnerData);
                 Params = "";
-                return _AS_GetRecordsEx2;
+                return result;
             }
             catch (Exception e)
             {
@@ -497,8 +491,7 @@ namespace KNmRempgBD
             {
                 // The casts in these methods are inside the try, so a non-array argument is
                 // reported as a COMException carrying the type name.
-                int data = com.GenerarRMT((object[])pDataIN);
-                return data;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException exHandler)
             {
