@@ -77,7 +77,7 @@ namespace KNmRempgBD
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply becomes DBNull so the COM caller gets a Variant it can test, not an
                 // empty object.
-                return result == null ? (object)DBNull.Value : result;
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException exHandler)
             {
@@ -90,13 +90,13 @@ namespace KNmRempgBD
                 // unwrapped, not as a COMException.
                 InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? (object)DBNull.Value : result;
+                return result == null ? DBNull.Value : result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? (object)DBNull.Value : result;
+                return result == null ? DBNull.Value : result;
             }
             catch (Exception e)
             {
@@ -130,7 +130,7 @@ namespace KNmRempgBD
             object[] _data_in;
             // A single non-array value, including the "" set above, is wrapped in a one-element
             // array.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 _data_in = (object[])Params;
             }
@@ -336,13 +336,13 @@ namespace KNmRempgBD
             }
             catch (CommunicationException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             }
             catch (TimeoutException tout)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = tout.Message;
                 return 0;
             }
@@ -372,7 +372,7 @@ namespace KNmRempgBD
             try
             {
                 object[] data_out;
-                int data = com.Generic((object[])_data_in, out data_out);
+                int data = com.Generic(_data_in, out data_out);
                 pDataOUT = data_out;
                 return data;
 
